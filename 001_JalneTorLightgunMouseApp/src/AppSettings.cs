@@ -275,18 +275,20 @@ namespace JalneTor.LightgunMouse.App
 
             int indent = 0;
             bool inString = false;
+            bool escaped = false;
             var sb = new StringBuilder();
 
             for (int i = 0; i < json.Length; i++)
             {
                 char c = json[i];
 
-                // A quote preceded by a backslash is escaped and does not toggle string state. A
-                // string ending in an escaped backslash ("\\\"") would be misread.
-                if (c == '"' && (i == 0 || json[i - 1] != '\\'))
+                // A quote escaped by a backslash does not toggle string state. An escaped
+                // backslash escapes nothing, so a string may end in one.
+                if (c == '"' && !escaped)
                 {
                     inString = !inString;
                 }
+                escaped = inString && !escaped && c == '\\';
 
                 // Braces, commas and colons inside string values are copied verbatim.
                 if (inString)
