@@ -30,14 +30,14 @@ namespace JalneTor.LightgunMouse.App
 
         /// <summary>
         /// Release runs before press so a key that leaves the desired set is freed before new keys
-        /// go down.
+        /// go down. The status names the desired keys unless a key up or down fails.
         /// </summary>
         public void Apply(ControllerPacket packet)
         {
             Dictionary<int, string> desired = BuildDesiredKeys(packet);
+            Status = "Keyboard Test: " + DescribeKeys(desired);
             ReleaseNoLongerDesired(desired);
             PressNewKeys(desired);
-            Status = "Keyboard Test: " + DescribeKeys(desired);
         }
 
         public void ReleaseAll(string reason)
