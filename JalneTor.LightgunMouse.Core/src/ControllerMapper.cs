@@ -75,21 +75,21 @@ namespace JalneTor.LightgunMouse.Core
 
             // Bit 0x0800 is never set; the remaining bits follow the Xbox 360 button layout.
             ushort flags = 0;
-            AddButton(ref flags, buttons.DpadUp, 0x0001);
-            AddButton(ref flags, buttons.DpadDown, 0x0002);
-            AddButton(ref flags, buttons.DpadLeft, 0x0004);
-            AddButton(ref flags, buttons.DpadRight, 0x0008);
-            AddButton(ref flags, buttons.Start, 0x0010);
-            AddButton(ref flags, buttons.Back, 0x0020);
-            AddButton(ref flags, buttons.LsClick, 0x0040);
-            AddButton(ref flags, buttons.RsClick, 0x0080);
-            AddButton(ref flags, buttons.Lb, 0x0100);
-            AddButton(ref flags, buttons.Rb, 0x0200);
-            AddButton(ref flags, buttons.Guide, 0x0400);
-            AddButton(ref flags, buttons.A, 0x1000);
-            AddButton(ref flags, buttons.B, 0x2000);
-            AddButton(ref flags, buttons.X, 0x4000);
-            AddButton(ref flags, buttons.Y, 0x8000);
+            AddButton(ref flags, buttons.DpadUp, Xbox360Report.ButtonDpadUp);
+            AddButton(ref flags, buttons.DpadDown, Xbox360Report.ButtonDpadDown);
+            AddButton(ref flags, buttons.DpadLeft, Xbox360Report.ButtonDpadLeft);
+            AddButton(ref flags, buttons.DpadRight, Xbox360Report.ButtonDpadRight);
+            AddButton(ref flags, buttons.Start, Xbox360Report.ButtonStart);
+            AddButton(ref flags, buttons.Back, Xbox360Report.ButtonBack);
+            AddButton(ref flags, buttons.LsClick, Xbox360Report.ButtonLeftThumb);
+            AddButton(ref flags, buttons.RsClick, Xbox360Report.ButtonRightThumb);
+            AddButton(ref flags, buttons.Lb, Xbox360Report.ButtonLeftShoulder);
+            AddButton(ref flags, buttons.Rb, Xbox360Report.ButtonRightShoulder);
+            AddButton(ref flags, buttons.Guide, Xbox360Report.ButtonGuide);
+            AddButton(ref flags, buttons.A, Xbox360Report.ButtonA);
+            AddButton(ref flags, buttons.B, Xbox360Report.ButtonB);
+            AddButton(ref flags, buttons.X, Xbox360Report.ButtonX);
+            AddButton(ref flags, buttons.Y, Xbox360Report.ButtonY);
 
             return new Xbox360Report
             {

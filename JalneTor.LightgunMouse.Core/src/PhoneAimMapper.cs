@@ -78,8 +78,6 @@ namespace JalneTor.LightgunMouse.Core
             double dx = AngleDeltaDegrees(alpha, centerAlpha);
             double dy = beta - centerBeta;
 
-            double maxYawDegrees = 50.0;
-            double maxPitchDegrees = 35.0;
             // The floor of 0.05 keeps a zero or negative setting from freezing or flipping the
             // axis.
             double sensitivityX = Math.Max(0.05, Settings.SensitivityX);
@@ -92,8 +90,8 @@ namespace JalneTor.LightgunMouse.Core
             // Neutral aim maps to 0.5. With sensitivity 1, a yaw of 50 degrees reaches an edge,
             // giving 0 or 1 depending on the invert sign. Larger angles go past 0..1 and are left
             // unclamped so off-screen aiming can be detected.
-            double rawU = 0.5 + invertX * (dx / maxYawDegrees) * sensitivityX;
-            double rawV = 0.5 + invertY * (dy / maxPitchDegrees) * sensitivityY;
+            double rawU = 0.5 + invertX * (dx / LightgunConstants.PhoneDegreesPerScreenX) * sensitivityX;
+            double rawV = 0.5 + invertY * (dy / LightgunConstants.PhoneDegreesPerScreenY) * sensitivityY;
 
             double aimU = rawU + Settings.AimOffsetX;
             double aimV = rawV + Settings.AimOffsetY;
