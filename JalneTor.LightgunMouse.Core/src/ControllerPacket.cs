@@ -184,7 +184,7 @@ namespace JalneTor.LightgunMouse.Core
 
             // Built before validation so every field is read even on messages that are about to be
             // rejected.
-            ControllerBridgeMessage message2 = new ControllerBridgeMessage
+            ControllerBridgeMessage parsed = new ControllerBridgeMessage
             {
                 SchemaVersion = schemaVersion,
                 Source = source,
@@ -213,12 +213,12 @@ namespace JalneTor.LightgunMouse.Core
                 return false;
             }
 
-            if (message2.IsControllerInput)
+            if (parsed.IsControllerInput)
             {
-                message2.Packet = BuildPacket(message2, root, packetObject);
+                parsed.Packet = BuildPacket(parsed, root, packetObject);
             }
 
-            message = message2;
+            message = parsed;
             return true;
         }
 
