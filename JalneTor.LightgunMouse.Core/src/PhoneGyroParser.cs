@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Web.Script.Serialization;
 
@@ -19,11 +20,11 @@ namespace JalneTor.LightgunMouse.Core {
             message = null;
             reason = "";
 
-            System.Collections.Generic.Dictionary<string, object> root;
+            Dictionary<string, object> root;
             try {
                 // A JSON array or scalar deserializes to something other than a dictionary, so the
                 // cast gives null and the next check rejects it.
-                root = Serializer.DeserializeObject(json) as System.Collections.Generic.Dictionary<string, object>;
+                root = Serializer.DeserializeObject(json) as Dictionary<string, object>;
             } catch (Exception ex) {
                 reason = "invalid JSON: " + ex.Message;
                 return false;
@@ -41,7 +42,7 @@ namespace JalneTor.LightgunMouse.Core {
             string type = ToStringValue(Get(root, "type"));
             // Without a "packet" object the root itself is read as the packet, so flat messages
             // work through the same lookups.
-            System.Collections.Generic.Dictionary<string, object> packetObject = GetDictionary(root, "packet") ?? root;
+            Dictionary<string, object> packetObject = GetDictionary(root, "packet") ?? root;
 
             if (string.IsNullOrWhiteSpace(type)) {
                 type = ToStringValue(Get(packetObject, "type"));
@@ -80,8 +81,8 @@ namespace JalneTor.LightgunMouse.Core {
             return true;
         }
 
-        private static PhoneGyroPacket BuildPacket(BridgeMessage message, System.Collections.Generic.Dictionary<string, object> root, System.Collections.Generic.Dictionary<string, object> packetObject) {
-            System.Collections.Generic.Dictionary<string, object> compact = GetDictionary(packetObject, "lg");
+        private static PhoneGyroPacket BuildPacket(BridgeMessage message, Dictionary<string, object> root, Dictionary<string, object> packetObject) {
+            Dictionary<string, object> compact = GetDictionary(packetObject, "lg");
             var orientationObject = GetDictionary(packetObject, "orientation");
             var buttonsObject = GetDictionary(packetObject, "buttons");
 
@@ -195,27 +196,27 @@ namespace JalneTor.LightgunMouse.Core {
             };
         }
 
-        private static object Get(System.Collections.Generic.Dictionary<string, object> dict, string key) {
+        private static object Get(Dictionary<string, object> dict, string key) {
             if (dict == null) return null;
             object value;
             return dict.TryGetValue(key, out value) ? value : null;
         }
 
-        private static object FirstValue(System.Collections.Generic.Dictionary<string, object> first, System.Collections.Generic.Dictionary<string, object> second, string key) {
+        private static object FirstValue(Dictionary<string, object> first, Dictionary<string, object> second, string key) {
             // A key in the first dictionary shadows the same key in the second, even when its
             // value is false or 0.
             return Get(first, key) ?? Get(second, key);
         }
 
-        private static string FirstString(System.Collections.Generic.Dictionary<string, object> first, System.Collections.Generic.Dictionary<string, object> second, string key) {
+        private static string FirstString(Dictionary<string, object> first, Dictionary<string, object> second, string key) {
             return ToStringValue(FirstValue(first, second, key));
         }
 
-        private static System.Collections.Generic.Dictionary<string, object> GetDictionary(System.Collections.Generic.Dictionary<string, object> dict, string key) {
-            return Get(dict, key) as System.Collections.Generic.Dictionary<string, object>;
+        private static Dictionary<string, object> GetDictionary(Dictionary<string, object> dict, string key) {
+            return Get(dict, key) as Dictionary<string, object>;
         }
 
-        private static bool Contains(System.Collections.Generic.Dictionary<string, object> dict, string key) {
+        private static bool Contains(Dictionary<string, object> dict, string key) {
             return dict != null && dict.ContainsKey(key);
         }
 
