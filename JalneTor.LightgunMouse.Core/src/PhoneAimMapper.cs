@@ -169,9 +169,9 @@ namespace JalneTor.LightgunMouse.Core
             }
             else
             {
-                double deltaFromAccepted = u - _acceptedTargetU.Value;
+                double deltaUFromAccepted = u - _acceptedTargetU.Value;
                 double deltaVFromAccepted = v - _acceptedTargetV.Value;
-                double deviation = Math.Sqrt(deltaFromAccepted * deltaFromAccepted + deltaVFromAccepted * deltaVFromAccepted);
+                double deviation = Math.Sqrt(deltaUFromAccepted * deltaUFromAccepted + deltaVFromAccepted * deltaVFromAccepted);
                 // The deadzone is a distance in normalized units. With a deadzone of 0.02, a jump
                 // from (0.50, 0.50) to (0.51, 0.51), about 0.014, keeps the old target. A deadzone
                 // of 0 accepts every point.
